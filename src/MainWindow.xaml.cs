@@ -238,15 +238,13 @@ namespace Zalratec.Kinect.TestSuite
                         lvjointframecount = 0;
                     }
 
-                    // Draws the first slot regardless of state, then only tracked ones, all onto
-                    // one shared ellipse per JointType, so later skeletons overwrite earlier
-                    // positions.
+                    // Draws only the first tracked skeleton, onto one shared ellipse per JointType.
                     bool skeletonin = false;
 
                     noskeletonCount = 1;
                     foreach (Skeleton skeleton in skeletonData)
                     {
-                        if (skeletonin == true && skeleton.TrackingState != SkeletonTrackingState.Tracked)
+                        if (skeletonin == true || skeleton.TrackingState != SkeletonTrackingState.Tracked)
                         {
                             noskeletonCount++;
                             continue;

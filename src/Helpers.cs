@@ -34,7 +34,7 @@ namespace Zalratec.Kinect.TestSuite
                 }
 
                 // Green between 90 and 200
-                else if (distance > 900 && distance < 2000)
+                else if (distance > 900 && distance <= 2000)
                 {
                     // Green
                     pixels[i32 + 0] = 0;

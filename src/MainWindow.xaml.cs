@@ -24,8 +24,8 @@ namespace Zalratec.Kinect.TestSuite
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Single toolkit instance; every handler below dereferences it, so if TryConnect fails
-        /// they throw on a null sensor.
+        /// Single toolkit instance; it stays null if TryConnect fails, and the handlers below then
+        /// do nothing.
         /// </summary>
         private KinectToolkit sensor;
         private Server KWSS = new Server();
@@ -315,6 +315,8 @@ namespace Zalratec.Kinect.TestSuite
 
         private void slElevation_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            if (sensor == null)
+                return;
             // The slider runs -27 to 27 and is truncated to whole degrees before reaching the
             // sensor.
             sensor.ElevationAngle = (int)slElevation.Value;
@@ -323,11 +325,15 @@ namespace Zalratec.Kinect.TestSuite
 
         private void cbNearmode_Unchecked(object sender, RoutedEventArgs e)
         {
+            if (sensor == null)
+                return;
             sensor.NearMode = false;
         }
 
         private void cbNearmode_Checked(object sender, RoutedEventArgs e)
         {
+            if (sensor == null)
+                return;
             sensor.NearMode = true;
         }
 
@@ -337,7 +343,8 @@ namespace Zalratec.Kinect.TestSuite
         /// </summary>
         private void btnWSConnect_Click(object sender, RoutedEventArgs e)
         {
-            
+            if (sensor == null)
+                return;
 
             if (wsServiceStarted)
             {
@@ -350,12 +357,21 @@ namespace Zalratec.Kinect.TestSuite
             }   
             else
             {
-                // Convert.ToInt32 throws on non-numeric port text, and nothing here catches it.
-                KWSS.ServerPort = Convert.ToInt32(txtPort.Text);
-                // Assigned only once; a later start reuses the sensor given on the first start.
-                if (KWSS.Sensor == null)
-                    KWSS.Sensor = sensor;
-                KWSS.StartServer();
+                // A port that is not a number, or can't be listened on, is shown in the event list
+                // and the server stays stopped.
+                try
+                {
+                    KWSS.ServerPort = Convert.ToInt32(txtPort.Text);
+                    // Assigned only once; a later start reuses the sensor given on the first start.
+                    if (KWSS.Sensor == null)
+                        KWSS.Sensor = sensor;
+                    KWSS.StartServer();
+                }
+                catch (Exception ex)
+                {
+                    WSDebug(ex.Message);
+                    return;
+                }
 
                 btnWSConnect.Content = "Stop Server";
                 txtPort.IsEnabled = false;

@@ -215,7 +215,6 @@ namespace Zalratec.Kinect.TestSuite
                                 else
                                 {
                                     JointItem newItem = new JointItem();
-                                    ListViewItem lvi = new ListViewItem();
 
                                     newItem.Name = joint.JointType.ToString();
                                     newItem.State = joint.TrackingState.ToString();

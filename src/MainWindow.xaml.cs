@@ -177,7 +177,7 @@ namespace Zalratec.Kinect.TestSuite
                     skeletonFrame.CopySkeletonDataTo(skeletonData);
 
                     // 1-based player slot, matching the "-N" suffix in the joint list keys.
-                    int noskeletonCount = 1;
+                    int playerNumber = 1;
 
                     lvjointframecount++;
 
@@ -191,7 +191,7 @@ namespace Zalratec.Kinect.TestSuite
                         {
                             foreach (Joint joint in skeleton.Joints)
                             {
-                                string jointindexer = joint.JointType.ToString() + "-" + Convert.ToString(noskeletonCount);
+                                string jointindexer = joint.JointType.ToString() + "-" + Convert.ToString(playerNumber);
 
                                 if (!lvJointItems.ContainsKey(jointindexer))
                                 {
@@ -200,7 +200,7 @@ namespace Zalratec.Kinect.TestSuite
 
                                     newItem.Name = joint.JointType.ToString();
                                     newItem.State = joint.TrackingState.ToString();
-                                    newItem.Player = noskeletonCount;
+                                    newItem.Player = playerNumber;
                                     newItem.X = joint.Position.X;
                                     newItem.Y = joint.Position.Y;
                                     newItem.Z = joint.Position.Z;
@@ -218,7 +218,7 @@ namespace Zalratec.Kinect.TestSuite
 
                                     newItem.Name = joint.JointType.ToString();
                                     newItem.State = joint.TrackingState.ToString();
-                                    newItem.Player = noskeletonCount;
+                                    newItem.Player = playerNumber;
                                     newItem.X = joint.Position.X;
                                     newItem.Y = joint.Position.Y;
                                     newItem.Z = joint.Position.Z;
@@ -229,7 +229,7 @@ namespace Zalratec.Kinect.TestSuite
                                 }
                             }
 
-                            noskeletonCount++;
+                            playerNumber++;
                         }
 
                         lvJoints.UpdateLayout();
@@ -238,14 +238,14 @@ namespace Zalratec.Kinect.TestSuite
                     }
 
                     // Draws only the first tracked skeleton, onto one shared ellipse per JointType.
-                    bool skeletonin = false;
+                    bool skeletonDrawn = false;
 
-                    noskeletonCount = 1;
+                    playerNumber = 1;
                     foreach (Skeleton skeleton in skeletonData)
                     {
-                        if (skeletonin == true || skeleton.TrackingState != SkeletonTrackingState.Tracked)
+                        if (skeletonDrawn == true || skeleton.TrackingState != SkeletonTrackingState.Tracked)
                         {
-                            noskeletonCount++;
+                            playerNumber++;
                             continue;
                         }
 
@@ -283,9 +283,9 @@ namespace Zalratec.Kinect.TestSuite
                             Canvas.SetLeft(skeletonJoints[joint.JointType], Tools.PositionToScreen(Tools.Axis.X, joint.Position.X, canvasWidth));
                             Canvas.SetTop(skeletonJoints[joint.JointType], Tools.PositionToScreen(Tools.Axis.Y, joint.Position.Y, canvasHeight));
                         }
-                        skeletonin = true;
+                        skeletonDrawn = true;
 
-                        noskeletonCount++;
+                        playerNumber++;
                     }
                 }
             }
